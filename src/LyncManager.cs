@@ -1,4 +1,3 @@
-using Hurst.VirtualKeyboard;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model.Conversation.AudioVideo;

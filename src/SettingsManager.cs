@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using log4net;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
@@ -18,7 +16,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Xml.Linq;
-using Hurst.VirtualKeyboard;
 using Cryptlex;
 using System.Xml.Serialization;
 using System.Xml;

@@ -1,0 +1,13 @@
+namespace HelloDoor
+{
+    public enum LyncEventCode
+    {
+        Normal,
+        ShuttingDown,
+        IncorrectCredential,
+        IncorrectCredentialRequestCalendarData,
+        UnableToSignIn,
+        LogoffAndUnableToSignIn,
+        LostNetwork
+    }
+}
