@@ -398,13 +398,13 @@ namespace HelloDoor
 
         /// <summary>
         /// The timer is created once, so its interval comes from the timeout passed to the
-        /// constructor. Later calls only restart it. activeContact must not be null the first time.
+        /// constructor. Later calls only restart it. activeContact must not be null.
         /// </summary>
         public void startCallTimer()
         {
+            activeContact.ActiveCall = true;
             if (callTimer == null)
             {
-                activeContact.ActiveCall = true;
                 callTimer = new System.Timers.Timer();
                 callTimer.Elapsed += CallTimer_Elapsed;
                 callTimer.Interval = CallTimeoutInMilliSeconds;
@@ -874,7 +874,7 @@ namespace HelloDoor
                 var videoChannel = (VideoChannel)sender;
                 if (videoChannel.CanInvoke(ChannelAction.Start))
                 {
-                    videoChannel.BeginStart(new AsyncCallback(this.MediaChannelCallback), _VideoChannel);
+                    videoChannel.BeginStart(new AsyncCallback(this.MediaChannelCallback), videoChannel);
                 }
                 else
                 {

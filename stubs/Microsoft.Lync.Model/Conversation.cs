@@ -197,9 +197,18 @@ namespace Microsoft.Lync.Model.Conversation
         {
             return Operation.Run(this, callback, state, () =>
             {
-                if (State == ModalityState.Disconnected)
-                    Change(ModalityState.Connecting);
+                Ring();
                 return null;
+            });
+        }
+
+        /// <summary>The invitation reaches the other party after a round trip, and rings it.</summary>
+        internal void Ring()
+        {
+            ClientThread.PostAfterRoundTrip(() =>
+            {
+                if (State == ModalityState.Disconnected && Conversation.State != ConversationState.Terminated)
+                    Change(ModalityState.Connecting);
             });
         }
 
@@ -357,7 +366,7 @@ namespace Microsoft.Lync.Model.Conversation.AudioVideo
             return Operation.Run(this, callback, state, () =>
             {
                 if (modality.State == ModalityState.Disconnected)
-                    modality.Change(ModalityState.Connecting);
+                    modality.Ring();
                 else if (modality.State == ModalityState.Connected)
                     Change(ChannelState.Connected);
                 return null;

@@ -13,6 +13,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Microsoft.Lync.Model
 {
@@ -297,6 +298,12 @@ namespace Microsoft.Lync.Model
         internal static void Post(Action action)
         {
             work.Add(action);
+        }
+
+        /// <summary>Runs the action on the client's thread once a round trip to the server has passed.</summary>
+        internal static void PostAfterRoundTrip(Action action)
+        {
+            Task.Delay(250).ContinueWith(t => Post(action));
         }
     }
 
