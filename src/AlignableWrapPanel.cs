@@ -80,18 +80,18 @@ namespace HelloDoor
 
                     accumulatedHeight += lineSize.Height;
                     lineSize = childSize;
+                    firstInLine = i;
 
                     if (childSize.Width > arrangeBounds.Width) //if it still does not fit, it means the child is wider than available, get it on its own line
                     {
-                        // ++i skips the over-wide child after arranging it alone, so firstInLine
-                        // points past it.
-                        ArrangeLine(accumulatedHeight, childSize, arrangeBounds.Width, i, ++i);
+                        // The over-wide child is arranged alone, so firstInLine points past it and
+                        // the next child starts a fresh line, as in MeasureOverride.
+                        ArrangeLine(accumulatedHeight, childSize, arrangeBounds.Width, i, i + 1);
 
                         accumulatedHeight += childSize.Height;
                         lineSize = new Size();
+                        firstInLine = i + 1;
                     }
-
-                    firstInLine = i;
                 }
                 else //continue to accumulate a line 
                 {
