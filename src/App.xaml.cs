@@ -36,7 +36,6 @@ namespace HelloDoor
             LoggingManager.log.Info(license.Item2);
 
             AppSettings settings = new SettingsManager().Read();
-            Resources["AppSettings"] = settings;
             if (settings.TabInterface)
             {
                 Resources["TabControlSetting"] = new TabInterfaceManager("TabInterface.xml").Read();
@@ -56,7 +55,6 @@ namespace HelloDoor
             lyncManager.LostNetworkConnection += args => LoggingManager.log.Warn(args.LyncEventMsg);
             lyncManager.CallCompleted += () => LoggingManager.log.Info("Call completed.");
             lyncManager.IMReceived += (sender, args, url) => Task.Run(() => OpenDoor(url));
-            Resources["LyncManager"] = lyncManager;
             lyncManager.IsLoggedIn(settings.Username, settings.WindowsUsername, settings.Password);
 
             settingsWatcher = new FileWatcher("settings.xml", false);
