@@ -93,6 +93,9 @@ namespace HelloDoor.Tests
 
             public Conversation Call(string address)
             {
+                // The client's thread runs in order: once a search begun now has ended, the
+                // previous call's handlers have returned, its timer stopped included.
+                Client.ContactManager.EndSearch(Client.ContactManager.BeginSearch("", null, null));
                 int ringing = Entries("CanClickHangup").Length + 1;
                 Assert.True(Manager.StartVideoCall(new VideoContact { Sipaddress = address }));
                 Await("CanClickHangup", ringing);
