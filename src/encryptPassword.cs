@@ -53,11 +53,10 @@ namespace HelloDoor
                     DataProtectionScope.CurrentUser);
                 return Encoding.Unicode.GetString(decryptedData);
             }
-            catch (Exception ex)
+            catch
             {
-                // On failure this returns the exception message, so callers can't tell an error
-                // from a password.
-                return ex.Message;
+                // Any failure, including bad Base64 or a different user, gives an empty string.
+                return string.Empty;
             }
 
         }

@@ -39,6 +39,7 @@ namespace HelloDoor.Tests
             Assert.Equal("p@ss word", encryptPassword.DecryptToString(protectedPassword));
             Assert.Equal("p@ss word", encryptPassword.ToInsecureString(encryptPassword.DecryptToSecureString(protectedPassword)));
             Assert.Equal(0, encryptPassword.DecryptToSecureString("not base64!").Length);
+            Assert.Equal(string.Empty, encryptPassword.DecryptToString("not base64!"));
             Assert.NotEqual("p@ss word", encryptPassword.DecryptToString(protectedPassword.Substring(4)));
         }
 
