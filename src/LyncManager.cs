@@ -952,8 +952,9 @@ namespace HelloDoor
         }
 
         /// <summary>
-        /// EndSendMessage is tried on the active conversation's modality, and also on the queue
-        /// conversation's when one exists. LyncClientException from either is swallowed.
+        /// EndSendMessage is called on the modality that sent the message: the queue
+        /// conversation's when one exists, otherwise the active conversation's. LyncClientException
+        /// is swallowed.
         /// </summary>
         private void SendMessageCallback(IAsyncResult ar)
         {
@@ -961,8 +962,9 @@ namespace HelloDoor
             {
                 try
                 {
-                    (ActiveConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).EndSendMessage(ar);
-                    if (CallQueueConversation != null)
+                    if (CallQueueConversation == null)
+                        (ActiveConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).EndSendMessage(ar);
+                    else
                         (CallQueueConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).EndSendMessage(ar);
                 }
                 catch (LyncClientException)
