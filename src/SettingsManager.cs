@@ -255,7 +255,8 @@ namespace HelloDoor
         public static int ConvertSecondsToMillSeconds(string seconds)
         {
             int value = 0;
-            int.TryParse(seconds, out value);
+            if (!int.TryParse(seconds, out value))
+                return 60000;
             return value * 1000;
         }
         
