@@ -648,12 +648,12 @@ namespace HelloDoor
         {
             try
             {
-                var ModalityList = (AVModality)c.Modalities[ModalityTypes.AudioVideo];
-                ModalityList.Accept();
+                var avModality = (AVModality)c.Modalities[ModalityTypes.AudioVideo];
+                avModality.Accept();
                 LoggingManager.log.Info("----------------------------------------------------------");
                 LoggingManager.log.Info("Accepted incoming video call from account" + c.Participants[1].Contact.Uri);
 
-                ModalityList.ModalityStateChanged += _AVModality_ModalityStateChanged;
+                avModality.ModalityStateChanged += _AVModality_ModalityStateChanged;
 
             }
             catch (Exception exc)
@@ -683,17 +683,17 @@ namespace HelloDoor
             {
                 LoggingManager.log.Info("Conversation_ParticipantAdded (direct call/call queue agent), data.Participant.IsSelf is false ; data.Participant: " + data.Participant.Contact.Uri);
                 //If No call queue, 1 moderator, data participants 1
-                Modality ModalityList = ((Conversation)source).Modalities[ModalityTypes.AudioVideo];
-                if (ModalityList.CanInvoke(ModalityAction.Connect))
+                Modality avModality = ((Conversation)source).Modalities[ModalityTypes.AudioVideo];
+                if (avModality.CanInvoke(ModalityAction.Connect))
                 {
                     // The tag "CONNECT" tells ModalityCallback which End method matches the Begin
                     // call.
-                    object[] state = { ModalityList, "CONNECT" };
+                    object[] state = { avModality, "CONNECT" };
                     try
                     {
                         if (isVideoCall)
                         {
-                            _VideoChannel = ((AVModality)ModalityList).VideoChannel;
+                            _VideoChannel = ((AVModality)avModality).VideoChannel;
                             _VideoChannel.StateChanged += new EventHandler<ChannelStateChangedEventArgs>(_VideoChannel_StateChanged);
                             if (_VideoChannel.CanInvoke(ChannelAction.Start))
                             {
@@ -703,8 +703,8 @@ namespace HelloDoor
                         }
                         else
                         {
-                            ModalityList.ModalityStateChanged += _AVModality_ModalityStateChanged;
-                            ModalityList.BeginConnect(new AsyncCallback(this.ModalityCallback), state);
+                            avModality.ModalityStateChanged += _AVModality_ModalityStateChanged;
+                            avModality.BeginConnect(new AsyncCallback(this.ModalityCallback), state);
                         }
 
                     }
@@ -728,8 +728,8 @@ namespace HelloDoor
         /// </summary>
         private Boolean IsOpenCommand(string message)
         {
-            var filter_lambda = OpenRelays.Where(x => x.OpenCommands.Where(y => y == message).Count() > 0);
-            return (filter_lambda.Count() > 0);
+            var matchingRelays = OpenRelays.Where(x => x.OpenCommands.Where(y => y == message).Count() > 0);
+            return (matchingRelays.Count() > 0);
 
         }
         /// <summary>
@@ -755,13 +755,13 @@ namespace HelloDoor
                 var msg = e.Text.ToLower().Trim();
                 // The first relay whose command matches opens, ignoring case and surrounding
                 // spaces. Later relays that share the command are not raised.
-                foreach (var i in OpenRelays)
+                foreach (var relay in OpenRelays)
                 {
-                    var filter_lambda = i.OpenCommands.Where(x => x.ToLower().Trim() == msg).Count(); ;
+                    var matchCount = relay.OpenCommands.Where(x => x.ToLower().Trim() == msg).Count();
 
-                    if (filter_lambda >= 1)
+                    if (matchCount >= 1)
                     {
-                        RaiseIMReceived(i.webservice.url, EventArgs.Empty);
+                        RaiseIMReceived(relay.webservice.url, EventArgs.Empty);
                         break;
                     }
                 }
@@ -815,17 +815,17 @@ namespace HelloDoor
         {
             LoggingManager.log.Debug(string.Format("_AVModality_ModalityStateChanged : old/new state = {0}/{1}", e.OldState, e.NewState));
 
-            // This local hides the field, so the field is not replaced here. The check below
-            // always sees null.
-            VideoChannel _VideoChannel = null;
+            // A local, not the field, so the field is not replaced here. The check below always
+            // sees null.
+            VideoChannel videoChannel = null;
 
 
             if (e.NewState == ModalityState.Connected)
             {
-                if (_VideoChannel == null && this.isVideoCall)
+                if (videoChannel == null && this.isVideoCall)
                 {
-                    _VideoChannel = ((AVModality)sender).VideoChannel;
-                    _VideoChannel.StateChanged += _VideoChannel_StateChanged;
+                    videoChannel = ((AVModality)sender).VideoChannel;
+                    videoChannel.StateChanged += _VideoChannel_StateChanged;
                 }
                 else if (!this.isVideoCall)
                 {
@@ -892,9 +892,9 @@ namespace HelloDoor
         /// </summary>
         private string getTextToIMStaff(string fileName)
         {
-            var roaming = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var commonPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
-            var fullPath = System.IO.Path.Combine(System.IO.Path.Combine(roaming, ConfigurationManager.AppSettings["appName"]), fileName);
+            var fullPath = System.IO.Path.Combine(System.IO.Path.Combine(commonPath, ConfigurationManager.AppSettings["appName"]), fileName);
             if (System.IO.File.Exists(fullPath))
             {
                 try
@@ -922,8 +922,8 @@ namespace HelloDoor
         {
             try
             {
-                IDictionary<InstantMessageContentType, string> IMQueue = new Dictionary<InstantMessageContentType, string>();
-                IMQueue.Add(InstantMessageContentType.PlainText, messageToSend);
+                IDictionary<InstantMessageContentType, string> formattedMessage = new Dictionary<InstantMessageContentType, string>();
+                formattedMessage.Add(InstantMessageContentType.PlainText, messageToSend);
 
                 // The message goes to the queue conversation when one exists, otherwise to the
                 // direct conversation. Errors are logged and not rethrown.
@@ -931,7 +931,7 @@ namespace HelloDoor
                 {
                     if (((InstantMessageModality)ActiveConversation.Modalities[ModalityTypes.InstantMessage]).CanInvoke(ModalityAction.SendInstantMessage))
                     {
-                        (ActiveConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).BeginSendMessage(IMQueue, new AsyncCallback(this.SendMessageCallback), IMQueue);
+                        (ActiveConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).BeginSendMessage(formattedMessage, new AsyncCallback(this.SendMessageCallback), formattedMessage);
                         LoggingManager.log.Info("HelloDoor sent IM to " + ActiveConversation.Participants[1].Contact.Uri + ", Text = " + messageToSend);
                     }
                 }
@@ -939,7 +939,7 @@ namespace HelloDoor
                 {
                         if (((InstantMessageModality)CallQueueConversation.Modalities[ModalityTypes.InstantMessage]).CanInvoke(ModalityAction.SendInstantMessage))
                         {
-                            (CallQueueConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).BeginSendMessage(IMQueue, new AsyncCallback(this.SendMessageCallback), IMQueue);
+                            (CallQueueConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).BeginSendMessage(formattedMessage, new AsyncCallback(this.SendMessageCallback), formattedMessage);
                             LoggingManager.log.Info("HelloDoor sent IM to " + CallQueueConversation.Participants[1].Contact.Uri + ", Text = " + messageToSend);
                         }
                 }
