@@ -838,15 +838,12 @@ namespace HelloDoor
 
         private void MediaChannelEndCallback(IAsyncResult ar)
         {
-            VideoChannel _VideoChannel = (VideoChannel)ar.AsyncState;
-            _VideoChannel.EndStop(ar);
+            ((VideoChannel)ar.AsyncState).EndStop(ar);
             
         }
         private void MediaChannelCallback(IAsyncResult ar)
         {
-
-            VideoChannel _VideoChannel = (VideoChannel)ar.AsyncState;
-            _VideoChannel.EndStart(ar);
+            ((VideoChannel)ar.AsyncState).EndStart(ar);
         }
 
         private void _VideoChannel_StateChanged(object sender, ChannelStateChangedEventArgs e)
@@ -901,10 +898,7 @@ namespace HelloDoor
                 {
                     using (System.IO.StreamReader sr = new System.IO.StreamReader(fullPath))
                     {
-
-                        String line = sr.ReadToEnd();
-
-                        return line;
+                        return sr.ReadToEnd();
                     }
                 }
                 catch (Exception ex)
@@ -929,7 +923,7 @@ namespace HelloDoor
                 // direct conversation. Errors are logged and not rethrown.
                 if (CallQueueConversation == null)
                 {
-                    if (((InstantMessageModality)ActiveConversation.Modalities[ModalityTypes.InstantMessage]).CanInvoke(ModalityAction.SendInstantMessage))
+                    if (ActiveConversation.Modalities[ModalityTypes.InstantMessage].CanInvoke(ModalityAction.SendInstantMessage))
                     {
                         (ActiveConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).BeginSendMessage(formattedMessage, new AsyncCallback(this.SendMessageCallback), formattedMessage);
                         LoggingManager.log.Info("HelloDoor sent IM to " + ActiveConversation.Participants[1].Contact.Uri + ", Text = " + messageToSend);
@@ -937,7 +931,7 @@ namespace HelloDoor
                 }
                 else
                 {
-                        if (((InstantMessageModality)CallQueueConversation.Modalities[ModalityTypes.InstantMessage]).CanInvoke(ModalityAction.SendInstantMessage))
+                        if (CallQueueConversation.Modalities[ModalityTypes.InstantMessage].CanInvoke(ModalityAction.SendInstantMessage))
                         {
                             (CallQueueConversation.Modalities[ModalityTypes.InstantMessage] as InstantMessageModality).BeginSendMessage(formattedMessage, new AsyncCallback(this.SendMessageCallback), formattedMessage);
                             LoggingManager.log.Info("HelloDoor sent IM to " + CallQueueConversation.Participants[1].Contact.Uri + ", Text = " + messageToSend);
@@ -985,11 +979,9 @@ namespace HelloDoor
         public List<ContactGroupWrapper> LoadContactGroup()
         {
             List<ContactGroupWrapper> lst = new List<ContactGroupWrapper>();
-            ContactGroupWrapper c;
             foreach (Group group in _LyncClient.ContactManager.Groups)
             {
-                c = new ContactGroupWrapper(group);
-                lst.Add(c);
+                lst.Add(new ContactGroupWrapper(group));
             }
 
             return lst;
@@ -1002,11 +994,9 @@ namespace HelloDoor
         // Search with condition keyword
         public void searchContacts(string searchKey)
         {
-            SearchResults searchResults = null;
-
             _LyncClient.ContactManager.BeginSearch(searchKey, ar =>
             {
-                searchResults = _LyncClient.ContactManager.EndSearch(ar);
+                SearchResults searchResults = _LyncClient.ContactManager.EndSearch(ar);
                 if (this.SearchResultContacts != null)
                     this.SearchResultContacts(searchResults);
             }, null);
