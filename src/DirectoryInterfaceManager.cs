@@ -39,30 +39,29 @@ namespace HelloDoor
             // Only the background colour is optional; a missing element gives "white".
             ctrlSett.MainBGColorCode = valString == null ? "white" : valString.Value.Trim();
             valInt = 0;
-            var valDouble = xdoc.Root.Element("TopListButtonFontSize");
-            // valInt was just reset to 0, so the element text is always the one parsed.
-            int.TryParse(valInt == 0 ? valDouble?.Value.Trim() : string.Empty, out valInt);
+            valString = xdoc.Root.Element("TopListButtonFontSize");
+            int.TryParse(valString?.Value.Trim(), out valInt);
             ctrlSett.TopListButtonFontSize = valInt != 0 ? valInt : 30;
-            valDouble = xdoc.Root.Element("TopListButtonForeground");
-            ctrlSett.TopListButtonForeground = valDouble.Value.Trim();
-            valDouble = xdoc.Root.Element("TopListButtonBackground");
-            ctrlSett.TopListButtonBackground = valDouble.Value.Trim();
-            valDouble = xdoc.Root.Element("TopListButtonContentBackground");
-            ctrlSett.TopListButtonContentBackground = valDouble.Value.Trim();
+            valString = xdoc.Root.Element("TopListButtonForeground");
+            ctrlSett.TopListButtonForeground = valString.Value.Trim();
+            valString = xdoc.Root.Element("TopListButtonBackground");
+            ctrlSett.TopListButtonBackground = valString.Value.Trim();
+            valString = xdoc.Root.Element("TopListButtonContentBackground");
+            ctrlSett.TopListButtonContentBackground = valString.Value.Trim();
             valInt = 0;
-            valDouble = xdoc.Root.Element("BottomListButtonHeaderFontSize");
-            int.TryParse(valInt == 0 ? valDouble?.Value.Trim() : string.Empty, out valInt);
+            valString = xdoc.Root.Element("BottomListButtonHeaderFontSize");
+            int.TryParse(valString?.Value.Trim(), out valInt);
             ctrlSett.BottomListButtonHeaderFontSize = valInt != 0 ? valInt : 30;
             valInt = 0;
-            valDouble = xdoc.Root.Element("BottomListButtonDetailFontSize");
-            int.TryParse(valInt == 0 ? valDouble?.Value.Trim() : string.Empty, out valInt);
+            valString = xdoc.Root.Element("BottomListButtonDetailFontSize");
+            int.TryParse(valString?.Value.Trim(), out valInt);
             ctrlSett.BottomListButtonDetailFontSize = valInt != 0 ? valInt : 30;
-            valDouble = xdoc.Root.Element("BottomListButtonForeground");
-            ctrlSett.BottomListButtonForeground = valDouble.Value.Trim();
-            valDouble = xdoc.Root.Element("BottomListButtonBackground");
-            ctrlSett.BottomListButtonBackground = valDouble.Value.Trim();
-            valDouble = xdoc.Root.Element("BottomListButtonContentBackground");
-            ctrlSett.BottomListButtonContentBackground = valDouble.Value.Trim();
+            valString = xdoc.Root.Element("BottomListButtonForeground");
+            ctrlSett.BottomListButtonForeground = valString.Value.Trim();
+            valString = xdoc.Root.Element("BottomListButtonBackground");
+            ctrlSett.BottomListButtonBackground = valString.Value.Trim();
+            valString = xdoc.Root.Element("BottomListButtonContentBackground");
+            ctrlSett.BottomListButtonContentBackground = valString.Value.Trim();
             return ctrlSett;
         }
     }
