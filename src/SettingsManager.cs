@@ -41,13 +41,13 @@ namespace HelloDoor
             }
 
             string defaultSettingsFile = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, settingFileName);
-            string defaultSettingsFile2 = System.IO.Path.Combine(commondirpath, settingFileName);
+            string sharedSettingsFile = System.IO.Path.Combine(commondirpath, settingFileName);
             
-            if (!System.IO.File.Exists(defaultSettingsFile2))
+            if (!System.IO.File.Exists(sharedSettingsFile))
             {
-                System.IO.File.Copy(defaultSettingsFile, defaultSettingsFile2);
+                System.IO.File.Copy(defaultSettingsFile, sharedSettingsFile);
             }
-            return defaultSettingsFile2;
+            return sharedSettingsFile;
                
         }
 
@@ -55,8 +55,8 @@ namespace HelloDoor
         public AppSettings Read()
         {
             
-            Boolean bDirtyWriteBackNeeded_1 = false;
-            Boolean bDirtyWriteBackNeeded_2 = false;
+            Boolean passwordWriteBackNeeded = false;
+            Boolean relayUrlWriteBackNeeded = false;
             string AESKey = "YOUR_AES_KEY";
 
             AppSettings appSettings = new AppSettings();
@@ -73,7 +73,7 @@ namespace HelloDoor
             }
             else
             {
-                bDirtyWriteBackNeeded_1 = true;
+                passwordWriteBackNeeded = true;
             }
 
             appSettings.WindowsUsername = loginElement.Attribute("windowsusername") != null && loginElement.Attribute("windowsusername").Value != string.Empty ? loginElement.Attribute("windowsusername").Value : appSettings.Username;
@@ -108,7 +108,7 @@ namespace HelloDoor
                 }
                 else
                 {
-                    bDirtyWriteBackNeeded_2 = true;
+                    relayUrlWriteBackNeeded = true;
                 }
                 appSettings.OpenRelays.Add(openRelayobj);
             }
@@ -171,11 +171,11 @@ namespace HelloDoor
                     appSettings.ShowKeypad = false;
                     appSettings.ShowSearchFavOnly = false;
 
-                    appSettings.IsDirectoryContentWebURL = (sxDoc.Root.Element("IsDirectoryContentWebURL").Value.ToLower())== "true"?true: false;
+                    appSettings.IsDirectoryContentWebURL = sxDoc.Root.Element("IsDirectoryContentWebURL").Value.ToLower() == "true";
                     
                     appSettings.DirectoryContentAddress = sxDoc.Root.Element("DirectoryContentAddress").Value.Trim();
 
-                    appSettings.IsDirectoryBottomContactSourceLocal = (sxDoc.Root.Element("IsDirectoryBottomContactSourceLocal").Value.ToLower()) == "true" ? true : false;
+                    appSettings.IsDirectoryBottomContactSourceLocal = sxDoc.Root.Element("IsDirectoryBottomContactSourceLocal").Value.ToLower() == "true";
 
                     if (appSettings.IsDirectoryBottomContactSourceLocal)
                     {
@@ -224,7 +224,7 @@ namespace HelloDoor
                 }
             }
 
-            if (bDirtyWriteBackNeeded_1 | bDirtyWriteBackNeeded_2)
+            if (passwordWriteBackNeeded | relayUrlWriteBackNeeded)
             {
                 if (appSettings.DefaultInterface || appSettings.DirectoryInterface)
                 {
@@ -232,10 +232,10 @@ namespace HelloDoor
                     settingsObj.TabCenterText = null;
                     settingsObj.TabCategories = null;
                 }
-                if (bDirtyWriteBackNeeded_1)
+                if (passwordWriteBackNeeded)
                     settingsObj.logincredentials.password = Encryter.Crypto.EncryptStringAES(settingsObj.logincredentials.password, AESKey, ConfigurationManager.AppSettings["prefixOutput"]);
 
-                if (bDirtyWriteBackNeeded_2)
+                if (relayUrlWriteBackNeeded)
                 {
                     foreach (OpenRelay relay in settingsObj.OpenRelays)
                     {
