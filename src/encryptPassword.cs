@@ -17,12 +17,11 @@ namespace HelloDoor
         public static string EncryptString(SecureString input)
         {
             // CurrentUser scope: only the same Windows user can decrypt the result.
-            string encryptedData = Convert.ToBase64String(
+            return Convert.ToBase64String(
                 ProtectedData.Protect(
                     Encoding.Unicode.GetBytes(ToInsecureString(input)),
                     entropy,
                     DataProtectionScope.CurrentUser));
-            return encryptedData;
         }
 
         public static SecureString DecryptToSecureString(string encryptedData)
